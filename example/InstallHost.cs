@@ -18,10 +18,11 @@ namespace InstallHost
             InstallContext context = new InstallContext();
             foreach (string arg in args)
             {
+                int split = arg.IndexOf('=');
                 if (arg == "/u")
                     uninstall = true;
-                else if (arg.StartsWith("/"))
-                    context.Parameters[arg.Substring(1, arg.IndexOf('=') - 1)] = arg.Substring(arg.IndexOf('=') + 1);
+                else if (arg.StartsWith("/") && split > 0)
+                    context.Parameters[arg.Substring(1, split - 1)] = arg.Substring(split + 1);
                 else
                     assemblyPath = Path.GetFullPath(arg);
             }
