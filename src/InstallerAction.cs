@@ -61,6 +61,7 @@ namespace InstallerAction
             process.StartInfo.FileName = launcherFilePath;
             process.StartInfo.CreateNoWindow = true;
             process.Start();
+            process.Dispose();
         }
 
         protected override void OnCommitting(IDictionary savedState)
@@ -77,6 +78,7 @@ namespace InstallerAction
                 {
                     // Deleting the whole tree also removes the shell\open\command subkey written
                     // at install time.
+                    key.Close();
                     Registry.ClassesRoot.DeleteSubKeyTree(regKeyName);
                 }
             }
@@ -136,7 +138,7 @@ namespace InstallerAction
 
             try
             {
-                RegistryKey rkey = Registry.ClassesRoot.OpenSubKey(regKeyName);
+                RegistryKey rkey = Registry.ClassesRoot.OpenSubKey(regKeyName, true);
                 if (rkey == null)
                 {
                     string productName = Context.Parameters["ProductName"];
@@ -147,14 +149,16 @@ namespace InstallerAction
                     // handler.
                     rkey.SetValue("URL Protocol", string.Empty);
 
-                    rkey = rkey.CreateSubKey(@"shell\open\command", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                    using (RegistryKey classKey = rkey)
+                        rkey = classKey.CreateSubKey(@"shell\open\command", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     // The command string quotes the exe path and passes "%1", so Windows hands the
                     // full protocol URL to the launcher as its first argument.
                     rkey.SetValue(string.Empty, launcherPath);
                 }
                 else
                 {
-                    rkey = rkey.OpenSubKey(@"shell\open\command", true);
+                    using (RegistryKey classKey = rkey)
+                        rkey = classKey.CreateSubKey(@"shell\open\command", RegistryKeyPermissionCheck.ReadWriteSubTree);
                     // Rewrites only when the stored command differs, so reinstalling into a new
                     // folder repoints the protocol while an unchanged entry is left alone.
                     if ((string)rkey.GetValue(string.Empty) != launcherPath)
@@ -168,8 +172,9 @@ namespace InstallerAction
                     rkey.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new InstallException("Registering " + regKeyName + " failed.", ex);
             }
         }
     }
